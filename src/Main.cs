@@ -8,8 +8,8 @@ namespace MBus_Utility
 {
     public partial class Main : Form
     {
-        Setting setting;
-        Startup Startup_Form;
+        public Setting setting;
+        public Startup Startup_Form;
         /// <summary>
         /// Sixteen entries per side, one per rotary switch position 0 to F. Only positions 10 to 15
         /// have Set/Clr buttons, so the button arrays hold six entries each.
