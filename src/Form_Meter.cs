@@ -250,13 +250,13 @@ namespace MBus_Utility
                 {
                     Sntxt.Text = MForm.ScanEuID;
                     Sntxt.Enabled = false;
-                    Mediumcbx.Text = E_metemedium[MForm.ScanEuType];
-                    Mediumcbx.Enabled = false;
                     // Setting the protocol raises Procbx_SelectedIndexChanged, which reloads the
-                    // medium list and resets the address selection. The address is set after it so
-                    // the scanned one stays.
+                    // medium list and resets the medium and address selection. The medium and the
+                    // address are set after it so the scanned ones stay.
                     Procbx.SelectedIndex = 0;
                     Procbx.Enabled = false;
+                    Mediumcbx.Text = E_metemedium[MForm.ScanEuType];
+                    Mediumcbx.Enabled = false;
                     // Shifted by one for the "--" item: scanned address 5 selects index 6, text
                     // "5".
                     Addrcbx.SelectedIndex = MForm.ScanEuAddr + 1;
@@ -266,10 +266,10 @@ namespace MBus_Utility
                 {
                     Sntxt.Text = MForm.ScanCnID;
                     Sntxt.Enabled = false;
-                    Mediumcbx.Text = C_metemedium[MForm.ScanCnType];
-                    Mediumcbx.Enabled = false;
                     Procbx.SelectedIndex = 1;
                     Procbx.Enabled = false;
+                    Mediumcbx.Text = C_metemedium[MForm.ScanCnType];
+                    Mediumcbx.Enabled = false;
                     // This path keeps no bus address, so the "--" item is selected.
                     Addrcbx.SelectedIndex = 0;
                     Addrcbx.Enabled = false;
@@ -551,7 +551,7 @@ namespace MBus_Utility
                 i = 6;
 
                 // The CRC covers only the first i bytes and is appended crc first, then sub_crc.
-                MForm.setting.GetCRC16(cmd_ary, (byte)i, out sub_crc, out crc);
+                MForm.setting.GetCRC16(cmd_ary, (byte)i, ref sub_crc, ref crc);
                 cmd_ary[i++] = crc;
                 cmd_ary[i++] = sub_crc;
                 // SerialPort.Write throws InvalidOperationException if the port on the startup
@@ -602,7 +602,7 @@ namespace MBus_Utility
 
                     i = 7;
 
-                    MForm.setting.GetCRC16(cmd_ary, (byte)i, out sub_crc, out crc);
+                    MForm.setting.GetCRC16(cmd_ary, (byte)i, ref sub_crc, ref crc);
                     cmd_ary[i++] = crc;
                     cmd_ary[i++] = sub_crc;
                     MForm.Startup_Form.COMPort.Write(cmd_ary, 0, i);
@@ -638,7 +638,7 @@ namespace MBus_Utility
                     cmd_ary[6] = (byte)(aryLen + 1);
 
                     i = 7;
-                    MForm.setting.GetCRC16(cmd_ary, (byte)i, out sub_crc, out crc);
+                    MForm.setting.GetCRC16(cmd_ary, (byte)i, ref sub_crc, ref crc);
                     cmd_ary[i++] = crc;
                     cmd_ary[i++] = sub_crc;
 

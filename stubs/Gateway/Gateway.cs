@@ -2,6 +2,7 @@
 // frames on the other end of a socat pty pair so that the program can run without hardware.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.Ports;
 using System.Threading;
 
@@ -16,6 +17,10 @@ public class Gateway
     /// <summary>Four stored bytes per rotary-switch slot, keyed by register address.</summary>
     public readonly Dictionary<int, byte[]> Slots = new Dictionary<int, byte[]>();
 
+    /// <summary>EN 13757 meters' user data by bus address, from meters.txt.</summary>
+    public readonly Dictionary<int, byte[]> Meters = new Dictionary<int, byte[]>();
+    byte[] meterData = new byte[0];
+
     readonly SerialPort port;
     volatile bool running = true;
     Thread thread;
@@ -29,6 +34,17 @@ public class Gateway
         }
         port = new SerialPort(portName);
         port.ReadTimeout = 100;
+        foreach (string line in File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "meters.txt")))
+        {
+            string[] parts = line.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length < 2 || parts[0].StartsWith("#"))
+                continue;
+            string hex = parts[1].Replace(" ", "");
+            byte[] data = new byte[hex.Length / 2];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+            Meters[int.Parse(parts[0])] = data;
+        }
     }
 
     public static void Main(string[] args)
@@ -93,6 +109,8 @@ public class Gateway
         switch (b[1])
         {
             case 0x04: return 8;
+            case 0x2A: return 8;
+            case 0x2B: return 9;
             case 0x10: return b.Count < 7 ? 0 : 9 + b[6];
             default: return -1;
         }
@@ -109,6 +127,21 @@ public class Gateway
         {
             Array.Copy(f, 7, Slots[addr], 0, 4);
             return WithCrc(new byte[] { 1, 0x10, f[2], f[3], f[4], f[5], 0, 0 });
+        }
+        if (f[1] == 0x2A)
+        {
+            // Reads the meter at the bus address in byte 5 and answers its data length.
+            if (!Meters.TryGetValue(f[5], out meterData))
+                meterData = new byte[0];
+            return WithCrc(new byte[] { 1, 0x2A, (byte)meterData.Length, 0, 0 });
+        }
+        if (f[1] == 0x2B)
+        {
+            // The last meter's data, padded with 0x2F idle fillers to the byte count in byte 6.
+            byte[] data = new byte[f[6]];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = i < meterData.Length ? meterData[i] : (byte)0x2F;
+            return Reply(0x2B, data);
         }
         return null;
     }
