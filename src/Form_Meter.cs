@@ -317,7 +317,8 @@ namespace MBus_Utility
             byte sub_crc = 0x0, crc = 0x0;
             int readtime = 0;
             // Shared wait budget of 1 ms sleeps, so at least 3 s in all. It is not reset between
-            // the two serial exchanges, so the second reply only gets what the first left over.
+            // the two serial exchanges, so the second reply only gets what the first left over,
+            // and one poll when the first used it all.
             // Both waits block the UI thread.
             int to = 3000;
             int aryLen = 0;
@@ -331,6 +332,8 @@ namespace MBus_Utility
             coustomlab = Usrtxt.Text;
             // Set before any parsing, so it is already true if a conversion below throws.
             MForm.FormMeterSetOK = true;
+            // Converted before any row or count changes, so a bad cycle throws with nothing added.
+            MForm.MeterPollingTime = Convert.ToInt16(cy);
 
             // MeterScanned is cleared at the end of this branch, so only the first OK after a scan
             // uses the scanned data.
@@ -422,8 +425,8 @@ namespace MBus_Utility
                     // Bit mask of protocols in use: bit 0 for EN 13757, bit 1 for CJ/T-188. Adding
                     // both kinds sets both bits.
                     MForm.MeterProtocol |= 1;
-                    // One value on the main form, overwritten by each meter added. Convert.ToInt16
-                    // throws on non-numeric text or values beyond 32767.
+                    // One value on the main form, overwritten by each meter added. The text was
+                    // already converted at the top, so this does not throw.
                     MForm.MeterPollingTime = Convert.ToInt16(Cycletxt.Text);
                     // Advanced only for EN 13757 meters. It selects the row of EuMeterDIF,
                     // EuMeterVIF and EuMeterStoreLen for the next meter.
@@ -440,12 +443,12 @@ namespace MBus_Utility
                     // out.
                     if (MForm.ScanCnDataLen == 19)
                     {
-                        meterdata_Len = 17;
+                        meterdata_Len = 0x0b;
                         datasize = "19" + " (bytes)";
                     }
                     else if (MForm.ScanCnDataLen == 43)
                     {
-                        meterdata_Len = 38;
+                        meterdata_Len = 0x1a;
                         datasize = "43" + " (bytes)";
                     }
                     MForm.meterDT.Rows.Add(datalen, SN, protocol, adr, medium, datasize, "", cy, coustomlab, "", meterdata_Len.ToString("X"));
@@ -454,14 +457,14 @@ namespace MBus_Utility
                     if (MForm.ScanCnDataLen == 19)
                     {
                         // Across the four rows CurrentModAddr advances 3+3+4+1 = 11.
-                        MForm.CurrentModAddr += 3;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "當前累積流量", MForm.CurrentModAddr.ToString("X4"));
                         MForm.CurrentModAddr += 3;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "結算日累積流量", MForm.CurrentModAddr.ToString("X4"));
-                        MForm.CurrentModAddr += 4;
+                        MForm.CurrentModAddr += 3;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "7", "BCD碼", "", "", "實際時間", MForm.CurrentModAddr.ToString("X4"));
-                        MForm.CurrentModAddr += 1;
+                        MForm.CurrentModAddr += 4;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "2", "", "", "", "狀態", MForm.CurrentModAddr.ToString("X4"));
+                        MForm.CurrentModAddr += 1;
 
                         // CJ/T-188 record: [0]=2, [1]=frame length, [2]=type, [3..9] seven ID
                         // bytes, and the rest zero.
@@ -482,10 +485,9 @@ namespace MBus_Utility
                     else
                     {
                         // Across the ten rows CurrentModAddr advances 3+3+3+3+3+2+2+2+4+1 = 26.
-                        MForm.CurrentModAddr += 3;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "5", "", "", "", "結算日熱量", MForm.CurrentModAddr.ToString("X4"));
-
                         MForm.CurrentModAddr += 3;
+
                         MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "當前熱量", MForm.CurrentModAddr.ToString("X4"));
                         MForm.CurrentModAddr += 3;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "熱功率", MForm.CurrentModAddr.ToString("X4"));
@@ -493,16 +495,17 @@ namespace MBus_Utility
                         MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "流量", MForm.CurrentModAddr.ToString("X4"));
                         MForm.CurrentModAddr += 3;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "累積流量", MForm.CurrentModAddr.ToString("X4"));
-                        MForm.CurrentModAddr += 2;
+                        MForm.CurrentModAddr += 3;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "3", "BCD碼", "", "", "供水溫度", MForm.CurrentModAddr.ToString("X4"));
                         MForm.CurrentModAddr += 2;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "3", "BCD碼", "", "", "回水溫度", MForm.CurrentModAddr.ToString("X4"));
                         MForm.CurrentModAddr += 2;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "3", "BCD碼", "", "", "累積工作時間", MForm.CurrentModAddr.ToString("X4"));
-                        MForm.CurrentModAddr += 4;
+                        MForm.CurrentModAddr += 2;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "7", "BCD碼", "", "", "實際時間", MForm.CurrentModAddr.ToString("X4"));
-                        MForm.CurrentModAddr += 1;
+                        MForm.CurrentModAddr += 4;
                         MForm.meterDT.Rows.Add("", "", "", "", "", "2", "", "", "", "狀態", MForm.CurrentModAddr.ToString("X4"));
+                        MForm.CurrentModAddr += 1;
 
                         MForm.MeterTemp[0] = 0x02;
                         MForm.MeterTemp[1] = (byte)MForm.ScanCnDataLen;
@@ -556,6 +559,7 @@ namespace MBus_Utility
                 cmd_ary[i++] = sub_crc;
                 // SerialPort.Write throws InvalidOperationException if the port on the startup
                 // form is not open.
+                MForm.Startup_Form.COMPort.DiscardInBuffer();
                 MForm.Startup_Form.COMPort.Write(cmd_ary, 0, i);
 
                 do
@@ -605,6 +609,7 @@ namespace MBus_Utility
                     MForm.setting.GetCRC16(cmd_ary, (byte)i, ref sub_crc, ref crc);
                     cmd_ary[i++] = crc;
                     cmd_ary[i++] = sub_crc;
+                    MForm.Startup_Form.COMPort.DiscardInBuffer();
                     MForm.Startup_Form.COMPort.Write(cmd_ary, 0, i);
 
                     do
@@ -619,9 +624,9 @@ namespace MBus_Utility
                         }
                         to--;
                     }
-                    while (to != 0);
+                    while (to > 0);
 
-                    if (to == 0)
+                    if (to <= 0)
                     {
                         MessageBox.Show("Clear Configuration Fail!");
                     }
@@ -642,6 +647,7 @@ namespace MBus_Utility
                     cmd_ary[i++] = crc;
                     cmd_ary[i++] = sub_crc;
 
+                    MForm.Startup_Form.COMPort.DiscardInBuffer();
                     MForm.Startup_Form.COMPort.Write(cmd_ary, 0, i);
 
                     do
@@ -656,9 +662,9 @@ namespace MBus_Utility
                         }
                         to--;
                     }
-                    while (to != 0);
+                    while (to > 0);
 
-                    if (to == 0)
+                    if (to <= 0)
                     {
                         MessageBox.Show("Clear Configuration Fail!");
                     }
@@ -740,6 +746,18 @@ namespace MBus_Utility
                 protocol = "CJ/T-188";
                 adr = "-";
                 datalen = Convert.ToString((byte)(MForm.MeterQuantity + 1));
+                MForm.MeterTemp[0] = 2;
+                string cache;
+                cache = SN;
+                // The serial number is read as 14 hex digits, two per ID byte, in typed order:
+                // "12345678901234" gives 0x12, 0x34, 0x56, 0x78, 0x90, 0x12, 0x34. A shorter
+                // string makes Substring throw, and non-hex text makes Convert.ToByte throw, both
+                // before any row is added.
+                for (int j = 0; j < 7; j++)
+                {
+                    MForm.MeterTemp[3 + j] = Convert.ToByte(cache.Substring(0, 2), 16);
+                    cache = cache.Substring(2);
+                }
                 // Positions 0..3, 6 and 7 use the 19-byte frame. Positions 4, 5 and 8 use the
                 // 43-byte frame.
                 if (((Mediumcbx.SelectedIndex >= 0) && (Mediumcbx.SelectedIndex <= 3)) || (Mediumcbx.SelectedIndex == 6) || (Mediumcbx.SelectedIndex == 7))
@@ -777,7 +795,6 @@ namespace MBus_Utility
                     datasize = "43" + " (bytes)";
                     // 0x1a = 26 is the sum of the ten address steps below.
                     MForm.meterDT.Rows.Add(datalen, SN, protocol, adr, medium, datasize, "", cy, coustomlab, "", 0x1a.ToString("X"));
-                    MForm.CurrentModAddr += 0x3;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "結算日熱量", MForm.CurrentModAddr.ToString("X4"));
                     MForm.CurrentModAddr += 0x3;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "當前熱量", MForm.CurrentModAddr.ToString("X4"));
@@ -787,32 +804,22 @@ namespace MBus_Utility
                     MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "流量", MForm.CurrentModAddr.ToString("X4"));
                     MForm.CurrentModAddr += 0x3;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "5", "BCD碼", "", "", "累積流量", MForm.CurrentModAddr.ToString("X4"));
-                    MForm.CurrentModAddr += 0x2;
+                    MForm.CurrentModAddr += 0x3;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "3", "BCD碼", "", "", "供水溫度", MForm.CurrentModAddr.ToString("X4"));
                     MForm.CurrentModAddr += 0x2;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "3", "BCD碼", "", "", "回水溫度", MForm.CurrentModAddr.ToString("X4"));
                     MForm.CurrentModAddr += 0x2;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "3", "BCD碼", "", "", "累積工作時間", MForm.CurrentModAddr.ToString("X4"));
-                    MForm.CurrentModAddr += 0x4;
+                    MForm.CurrentModAddr += 0x2;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "7", "BCD碼", "", "", "實際時間", MForm.CurrentModAddr.ToString("X4"));
-                    MForm.CurrentModAddr += 0x1;
+                    MForm.CurrentModAddr += 0x4;
                     MForm.meterDT.Rows.Add("", "", "", "", "", "2", "", "", "", "狀態", MForm.CurrentModAddr.ToString("X4"));
+                    MForm.CurrentModAddr += 0x1;
 
                     // Position 4 gives 0x20, 5 gives 0x21, 8 gives 0x24.
                     MForm.MeterTemp[2] = (byte)(Mediumcbx.SelectedIndex + 0x1c);
                 }
 
-                MForm.MeterTemp[0] = 2;
-                string cache;
-                cache = SN;
-                // The serial number is read as 14 hex digits, two per ID byte, in typed order:
-                // "12345678901234" gives 0x12, 0x34, 0x56, 0x78, 0x90, 0x12, 0x34. A shorter
-                // string makes Substring throw, and non-hex text makes Convert.ToByte throw.
-                for (int j = 0; j < 7; j++)
-                {
-                    MForm.MeterTemp[3 + j] = Convert.ToByte(cache.Substring(0, 2), 16);
-                    cache = cache.Substring(2);
-                }
                 for (int h = 10; h < 64; h++)
                 {
                     MForm.MeterTemp[h] = 0;

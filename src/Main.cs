@@ -128,6 +128,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             // Polls about every millisecond for up to 3000 rounds, so the wait lasts at least
@@ -303,6 +304,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -320,6 +322,7 @@ namespace MBus_Utility
                 if (l == 0)
                 {
                     MessageBox.Show("Read Module Name Fail!");
+                    continue;
                 }
 
                 // A slot counts as not configured when all four stored bytes are 0xFF, which is
@@ -352,6 +355,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -369,6 +373,7 @@ namespace MBus_Utility
                 if (l == 0)
                 {
                     MessageBox.Show("Read Module Name Fail!");
+                    continue;
                 }
 
                 // Same not-configured test as the M-Bus side. The flag index is i - 4, so serial
@@ -488,6 +493,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -514,6 +520,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     MBaudText[10].Text = "User Defined";
+                    MSetButton[0].Text = "Set";
+                    ModifyFlag[0] = false;
                 }
                 else
                 {
@@ -521,8 +529,6 @@ namespace MBus_Utility
                 }
 
                 MSetButton[0].Enabled = true;
-                MSetButton[0].Text = "Set";
-                ModifyFlag[0] = false;
                 return;
             }
 
@@ -547,6 +553,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -575,6 +582,8 @@ namespace MBus_Utility
                 // normalised four-field form.
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 MBaudText[10].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                MSetButton[0].Text = "Clr";
+                ModifyFlag[0] = true;
             }
             else
             {
@@ -582,8 +591,6 @@ namespace MBus_Utility
             }
 
             MSetButton[0].Enabled = true;
-            MSetButton[0].Text = "Clr";
-            ModifyFlag[0] = true;
         }
 
         /// <summary>
@@ -611,6 +618,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
                 do
                 {
@@ -634,14 +642,14 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     MBaudText[11].Text = "User Defined";
+                    MSetButton[1].Text = "Set";
+                    ModifyFlag[1] = false;
                 }
                 else
                 {
                     MessageBox.Show("Clear confiuration fail!");
                 }
                 MSetButton[1].Enabled = true;
-                MSetButton[1].Text = "Set";
-                ModifyFlag[1] = false;
                 return;
             }
 
@@ -664,6 +672,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
             do
             {
@@ -688,6 +697,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 MBaudText[11].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                MSetButton[1].Text = "Clr";
+                ModifyFlag[1] = true;
             }
             else
             {
@@ -695,8 +706,6 @@ namespace MBus_Utility
             }
 
             MSetButton[1].Enabled = true;
-            MSetButton[1].Text = "Clr";
-            ModifyFlag[1] = true;
         }
 
         /// <summary>
@@ -725,6 +734,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -749,6 +759,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     MBaudText[12].Text = "User Defined";
+                    MSetButton[2].Text = "Set";
+                    ModifyFlag[2] = false;
                 }
                 else
                 {
@@ -756,8 +768,6 @@ namespace MBus_Utility
                 }
 
                 MSetButton[2].Enabled = true;
-                MSetButton[2].Text = "Set";
-                ModifyFlag[2] = false;
                 return;
             }
 
@@ -780,6 +790,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -806,6 +817,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 MBaudText[12].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                MSetButton[2].Text = "Clr";
+                ModifyFlag[2] = true;
             }
             else
             {
@@ -813,8 +826,6 @@ namespace MBus_Utility
             }
 
             MSetButton[2].Enabled = true;
-            MSetButton[2].Text = "Clr";
-            ModifyFlag[2] = true;
         }
 
         /// <summary>
@@ -843,6 +854,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -867,6 +879,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     MBaudText[13].Text = "User Defined";
+                    MSetButton[3].Text = "Set";
+                    ModifyFlag[3] = false;
                 }
                 else
                 {
@@ -874,8 +888,6 @@ namespace MBus_Utility
                 }
 
                 MSetButton[3].Enabled = true;
-                MSetButton[3].Text = "Set";
-                ModifyFlag[3] = false;
                 return;
             }
 
@@ -898,6 +910,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -924,6 +937,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 MBaudText[13].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                MSetButton[3].Text = "Clr";
+                ModifyFlag[3] = true;
             }
             else
             {
@@ -931,8 +946,6 @@ namespace MBus_Utility
             }
 
             MSetButton[3].Enabled = true;
-            MSetButton[3].Text = "Clr";
-            ModifyFlag[3] = true;
         }
 
         /// <summary>
@@ -960,6 +973,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -984,6 +998,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     MBaudText[14].Text = "User Defined";
+                    MSetButton[4].Text = "Set";
+                    ModifyFlag[4] = false;
                 }
                 else
                 {
@@ -991,8 +1007,6 @@ namespace MBus_Utility
                 }
 
                 MSetButton[4].Enabled = true;
-                MSetButton[4].Text = "Set";
-                ModifyFlag[4] = false;
                 return;
             }
 
@@ -1015,6 +1029,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1041,6 +1056,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 MBaudText[14].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                MSetButton[4].Text = "Clr";
+                ModifyFlag[4] = true;
             }
             else
             {
@@ -1048,8 +1065,6 @@ namespace MBus_Utility
             }
 
             MSetButton[4].Enabled = true;
-            MSetButton[4].Text = "Clr";
-            ModifyFlag[4] = true;
         }
 
         /// <summary>
@@ -1078,6 +1093,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -1102,6 +1118,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     MBaudText[15].Text = "User Defined";
+                    MSetButton[5].Text = "Set";
+                    ModifyFlag[5] = false;
                 }
                 else
                 {
@@ -1109,8 +1127,6 @@ namespace MBus_Utility
                 }
 
                 MSetButton[5].Enabled = true;
-                MSetButton[5].Text = "Set";
-                ModifyFlag[5] = false;
                 return;
             }
 
@@ -1133,6 +1149,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1159,6 +1176,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 MBaudText[15].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                MSetButton[5].Text = "Clr";
+                ModifyFlag[5] = true;
             }
             else
             {
@@ -1166,8 +1185,6 @@ namespace MBus_Utility
             }
 
             MSetButton[5].Enabled = true;
-            MSetButton[5].Text = "Clr";
-            ModifyFlag[5] = true;
         }
 
         /// <summary>
@@ -1196,6 +1213,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -1220,6 +1238,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     SBaudText[10].Text = "User Defined";
+                    SSetButton[0].Text = "Set";
+                    ModifyFlag[6] = false;
                 }
                 else
                 {
@@ -1227,8 +1247,6 @@ namespace MBus_Utility
                 }
 
                 SSetButton[0].Enabled = true;
-                SSetButton[0].Text = "Set";
-                ModifyFlag[6] = false;
                 return;
             }
             string[] split = Setbaud.Split(new Char[] { ',' });
@@ -1250,6 +1268,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1276,6 +1295,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 SBaudText[10].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                SSetButton[0].Text = "Clr";
+                ModifyFlag[6] = true;
             }
             else
             {
@@ -1283,8 +1304,6 @@ namespace MBus_Utility
             }
 
             SSetButton[0].Enabled = true;
-            SSetButton[0].Text = "Clr";
-            ModifyFlag[6] = true;
         }
 
         /// <summary>
@@ -1313,6 +1332,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -1337,6 +1357,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     SBaudText[11].Text = "User Defined";
+                    SSetButton[1].Text = "Set";
+                    ModifyFlag[7] = false;
                 }
                 else
                 {
@@ -1344,8 +1366,6 @@ namespace MBus_Utility
                 }
 
                 SSetButton[1].Enabled = true;
-                SSetButton[1].Text = "Set";
-                ModifyFlag[7] = false;
                 return;
             }
 
@@ -1368,6 +1388,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1394,6 +1415,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 SBaudText[11].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                SSetButton[1].Text = "Clr";
+                ModifyFlag[7] = true;
             }
             else
             {
@@ -1401,8 +1424,6 @@ namespace MBus_Utility
             }
 
             SSetButton[1].Enabled = true;
-            SSetButton[1].Text = "Clr";
-            ModifyFlag[7] = true;
         }
 
         /// <summary>
@@ -1431,6 +1452,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -1455,6 +1477,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     SBaudText[12].Text = "User Defined";
+                    SSetButton[2].Text = "Set";
+                    ModifyFlag[8] = false;
                 }
                 else
                 {
@@ -1462,8 +1486,6 @@ namespace MBus_Utility
                 }
 
                 SSetButton[2].Enabled = true;
-                SSetButton[2].Text = "Set";
-                ModifyFlag[8] = false;
                 return;
             }
 
@@ -1486,6 +1508,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1512,6 +1535,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 SBaudText[12].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                SSetButton[2].Text = "Clr";
+                ModifyFlag[8] = true;
             }
             else
             {
@@ -1519,8 +1544,6 @@ namespace MBus_Utility
             }
 
             SSetButton[2].Enabled = true;
-            SSetButton[2].Text = "Clr";
-            ModifyFlag[8] = true;
         }
 
         /// <summary>
@@ -1548,6 +1571,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -1572,6 +1596,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     SBaudText[13].Text = "User Defined";
+                    SSetButton[3].Text = "Set";
+                    ModifyFlag[9] = false;
                 }
                 else
                 {
@@ -1579,8 +1605,6 @@ namespace MBus_Utility
                 }
 
                 SSetButton[3].Enabled = true;
-                SSetButton[3].Text = "Set";
-                ModifyFlag[9] = false;
                 return;
             }
 
@@ -1603,6 +1627,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1629,6 +1654,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 SBaudText[13].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                SSetButton[3].Text = "Clr";
+                ModifyFlag[9] = true;
             }
             else
             {
@@ -1636,8 +1663,6 @@ namespace MBus_Utility
             }
 
             SSetButton[3].Enabled = true;
-            SSetButton[3].Text = "Clr";
-            ModifyFlag[9] = true;
         }
 
         /// <summary>
@@ -1666,6 +1691,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -1690,6 +1716,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     SBaudText[14].Text = "User Defined";
+                    SSetButton[4].Text = "Set";
+                    ModifyFlag[10] = false;
                 }
                 else
                 {
@@ -1697,8 +1725,6 @@ namespace MBus_Utility
                 }
 
                 SSetButton[4].Enabled = true;
-                SSetButton[4].Text = "Set";
-                ModifyFlag[10] = false;
                 return;
             }
 
@@ -1721,6 +1747,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1747,6 +1774,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 SBaudText[14].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                SSetButton[4].Text = "Clr";
+                ModifyFlag[10] = true;
             }
             else
             {
@@ -1754,8 +1783,6 @@ namespace MBus_Utility
             }
 
             SSetButton[4].Enabled = true;
-            SSetButton[4].Text = "Clr";
-            ModifyFlag[10] = true;
         }
 
         /// <summary>
@@ -1784,6 +1811,7 @@ namespace MBus_Utility
                 tmpByteAry[k++] = CRCLo;
                 tmpByteAry[k++] = CRCHi;
 
+                Startup_Form.COMPort.DiscardInBuffer();
                 Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
                 do
@@ -1808,6 +1836,8 @@ namespace MBus_Utility
                 {
                     MessageBox.Show("Clear confiuration success!");
                     SBaudText[15].Text = "User Defined";
+                    SSetButton[5].Text = "Set";
+                    ModifyFlag[11] = false;
                 }
                 else
                 {
@@ -1815,8 +1845,6 @@ namespace MBus_Utility
                 }
 
                 SSetButton[5].Enabled = true;
-                SSetButton[5].Text = "Set";
-                ModifyFlag[11] = false;
                 return;
             }
             string[] split = Setbaud.Split(new Char[] { ',' });
@@ -1838,6 +1866,7 @@ namespace MBus_Utility
             tmpByteAry[k++] = CRCLo;
             tmpByteAry[k++] = CRCHi;
 
+            Startup_Form.COMPort.DiscardInBuffer();
             Startup_Form.COMPort.Write(tmpByteAry, 0, k);
 
             do
@@ -1864,6 +1893,8 @@ namespace MBus_Utility
 
                 setting.GetDisplayValue(ref para, FDR, DLM, DLL, LCR);
                 SBaudText[15].Text = para[0] + "," + para[1] + "," + para[2] + "," + para[3];
+                SSetButton[5].Text = "Clr";
+                ModifyFlag[11] = true;
             }
             else
             {
@@ -1871,8 +1902,6 @@ namespace MBus_Utility
             }
 
             SSetButton[5].Enabled = true;
-            SSetButton[5].Text = "Clr";
-            ModifyFlag[11] = true;
         }
 
         /// <summary>

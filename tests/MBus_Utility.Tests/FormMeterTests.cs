@@ -1,3 +1,7 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
 using MBus_Utility;
@@ -86,7 +90,8 @@ public class FormMeterTests
                 Assert.Equal("000A", Row(m, 4)[10]);
                 Assert.Equal(new byte[] { 2, 19, 0x10, 0x12, 0x34, 0x56, 0x78, 0x90, 0x12, 0x34 }, first);
                 Assert.Equal(new[] { "2", "000000000A4321", "CJ/T-188", "-", "20H. 熱量表(計熱量)", "43 (bytes)", "", "60", "", "", "1A" }, Row(m, 5));
-                Assert.Equal(new[] { "結算日熱量", "000E" }, Row(m, 6).Skip(9));
+                Assert.Equal(new[] { "結算日熱量", "000B" }, Row(m, 6).Skip(9));
+                Assert.Equal(new[] { "狀態", "0024" }, Row(m, 15).Skip(9));
                 Assert.Equal(16, m.meterDT.Rows.Count);
                 Assert.Equal(11 + 26, m.CurrentModAddr);
                 Assert.Equal(new byte[] { 2, 43, 0x20, 0, 0, 0, 0, 0x0A, 0x43, 0x21, 0 }, m.MeterTemp.Take(11));
@@ -149,11 +154,72 @@ public class FormMeterTests
                 Assert.False(Ctl<TextBox>(dlg, "Sntxt").Enabled || Ctl<ComboBox>(dlg, "Mediumcbx").Enabled);
                 Ctl<Button>(dlg, "button1").PerformClick();
 
-                Assert.Equal(new[] { "1", "12345678901234", "CJ/T-188", "-", "20H. 熱量表(計熱量)", "43 (bytes)", "", "60", "", "", "26" }, Row(m, 0));
+                Assert.Equal(new[] { "1", "12345678901234", "CJ/T-188", "-", "20H. 熱量表(計熱量)", "43 (bytes)", "", "60", "", "", "1A" }, Row(m, 0));
+                Assert.Equal(new[] { "結算日熱量", "0000" }, Row(m, 1).Skip(9));
+                Assert.Equal(new[] { "狀態", "0019" }, Row(m, 10).Skip(9));
                 Assert.Equal(11, m.meterDT.Rows.Count);
                 Assert.Equal(new byte[] { 2, 43, 0x20, 0x12, 0x34, 0x56, 0x78, 0x90, 0x12, 0x34, 0 }, m.MeterTemp.Take(11));
                 Assert.Equal(0x20, m.currentMeterMediums[0]);
                 Assert.False(m.MeterScanned);
+
+                m.MeterScanned = true;
+                m.ScanCnType = 0x10;
+                m.ScanCnDataLen = 19;
+                Ctl<Button>(Dialog(m, true), "button1").PerformClick();
+
+                Assert.Equal(new[] { "19 (bytes)", "", "60", "", "", "B" }, Row(m, 11).Skip(5));
+                Assert.Equal(new[] { "當前累積流量", "001A" }, Row(m, 12).Skip(9));
+                Assert.Equal(new[] { "狀態", "0024" }, Row(m, 15).Skip(9));
+                Assert.Equal(26 + 11, m.CurrentModAddr);
+            }
+        });
+    }
+
+    [Fact]
+    public void BadCycleOrSerialNumberAddsNothing()
+    {
+        Rig.OnUiThread(() =>
+        {
+            using (var rig = new Rig())
+            {
+                Main m = rig.Open();
+                var dlg = Dialog(m, false);
+                Ctl<ComboBox>(dlg, "Procbx").SelectedIndex = 1;
+                Ctl<TextBox>(dlg, "Sntxt").Text = "12345678901234";
+                Ctl<TextBox>(dlg, "Cycletxt").Text = "";
+                Assert.Throws<FormatException>(() => Ctl<Button>(dlg, "button1").PerformClick());
+                Ctl<TextBox>(dlg, "Cycletxt").Text = "60";
+                Ctl<TextBox>(dlg, "Sntxt").Text = "1234";
+                Assert.Throws<ArgumentOutOfRangeException>(() => Ctl<Button>(dlg, "button1").PerformClick());
+
+                Assert.Equal(0, m.meterDT.Rows.Count);
+                Assert.Equal(0, m.MeterQuantity);
+                Assert.Equal(0, m.CurrentModAddr);
+            }
+        });
+    }
+
+    [Fact]
+    public void SilentBusEndsBothWaits()
+    {
+        Rig.OnUiThread(() =>
+        {
+            using (var rig = new Rig())
+            {
+                Main m = rig.Open();
+                rig.Device.Stop();
+                var dlg = Dialog(m, false);
+                Ctl<ComboBox>(dlg, "Addrcbx").Text = "5";
+                var watch = Stopwatch.StartNew();
+                // Without the mend the second wait never ends; five bytes after 20 s end it.
+                using (var gateway = new SerialPort(Path.Combine(Path.GetDirectoryName(rig.Port), "gateway")))
+                using (new System.Threading.Timer(_ => gateway.Write(new byte[5], 0, 5), null, 20000, -1))
+                {
+                    gateway.Open();
+                    Assert.Equal(2, Rig.Dismissing(() => Ctl<Button>(dlg, "button1").PerformClick()));
+                }
+
+                Assert.True(watch.Elapsed.TotalSeconds < 15);
             }
         });
     }

@@ -1,4 +1,7 @@
+using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using MBus_Utility;
 using Xunit;
@@ -57,6 +60,28 @@ public class MainTests
                 Assert.Equal(new byte[] { 0x10, 0x00, 0x78, 0x1B }, rig.Device.Slots[0x10]);
                 Assert.Equal("9600,8,e,1", Box(m, "M", 10).Text);
                 Assert.Equal("Clr", Btn(m, "M", 10).Text);
+            }
+        });
+    }
+
+    [Fact]
+    public void StrayByteBeforeAnExchangeIsDropped()
+    {
+        Rig.OnUiThread(() =>
+        {
+            using (var rig = new Rig())
+            {
+                Main m = rig.Open();
+                using (var gateway = new SerialPort(Path.Combine(Path.GetDirectoryName(rig.Port), "gateway")))
+                {
+                    gateway.Open();
+                    gateway.Write(new byte[1], 0, 1);
+                }
+                Thread.Sleep(100);
+                Box(m, "M", 10).Text = "9600,8,E,1";
+                Assert.Equal(1, Rig.Dismissing(() => Btn(m, "M", 10).PerformClick()));
+
+                Assert.Equal("9600,8,e,1", Box(m, "M", 10).Text);
             }
         });
     }
