@@ -30,8 +30,7 @@ namespace MBus_Utility
 
         /// <summary>
         /// Compact list shown in the medium box. Above 15 the position is not the medium code: "20.
-        /// Calorific value" sits at index 16. Procbx_SelectedIndexChanged loads all 36 entries by a
-        /// fixed count.
+        /// Calorific value" sits at index 16. Procbx_SelectedIndexChanged loads all entries.
         /// </summary>
         string[] EU_Medium = { "0. Other",
                                   "1. Oil",
@@ -228,13 +227,10 @@ namespace MBus_Utility
 
         private void Form_Meter_Load(object sender, EventArgs e)
         {
-            string temp = "--";
-
             //自訂表格顯示位置
-            Point addpoint = new Point(500, 200);
-            this.Location = addpoint;
+            this.Location = new Point(500, 200);
             // Item 0 is the "--" placeholder, so address n sits at index n + 1.
-            Addrcbx.Items.Add(temp);
+            Addrcbx.Items.Add("--");
 
             if (Fixable)
             {
@@ -242,8 +238,7 @@ namespace MBus_Utility
                 // its change handler selects Addrcbx index 0 or 1.
                 for (int i = 0; i < 101; i++)
                 {
-                    String temp1 = Convert.ToString(i);
-                    Addrcbx.Items.Add(temp1);
+                    Addrcbx.Items.Add(Convert.ToString(i));
                 }
 
                 if (MForm.ScanEuMeter)
@@ -280,8 +275,7 @@ namespace MBus_Utility
             {
                 for (int i = 0; i < 101; i++)
                 {
-                    String temp1 = Convert.ToString(i);
-                    Addrcbx.Items.Add(temp1);
+                    Addrcbx.Items.Add(Convert.ToString(i));
                 }
                 // Procbx has no selection until here, so this raises the change handler that fills
                 // the medium list.
@@ -324,8 +318,6 @@ namespace MBus_Utility
             int aryLen = 0;
             int meterdata_Len = 0;
 
-            cmd_ary = new byte[256];
-            ret_ary = new byte[256];
             SN = Sntxt.Text.Trim();
             medium = Mediumcbx.Text;
             cy = Cycletxt.Text;
@@ -857,10 +849,9 @@ namespace MBus_Utility
             if (Procbx.SelectedIndex == 0)
             {
                 Mediumcbx.Items.Clear();
-                for (i = 0; i < 36; i++)
+                for (i = 0; i < EU_Medium.Length; i++)
                 {
-                    String temp = EU_Medium[i];
-                    Mediumcbx.Items.Add(temp);
+                    Mediumcbx.Items.Add(EU_Medium[i]);
                 }
                 Addrcbx.SelectedIndex = 1;
                 Mediumcbx.SelectedIndex = 7;
@@ -868,10 +859,9 @@ namespace MBus_Utility
             else
             {
                 Mediumcbx.Items.Clear();
-                for (i = 0; i < 9; i++)
+                for (i = 0; i < CN_Medium.Length; i++)
                 {
-                    String temp = CN_Medium[i];
-                    Mediumcbx.Items.Add(temp);
+                    Mediumcbx.Items.Add(CN_Medium[i]);
                 }
                 Addrcbx.SelectedIndex = 0;
                 Mediumcbx.SelectedIndex = 0;
