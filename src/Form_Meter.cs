@@ -360,16 +360,16 @@ namespace MBus_Utility
                     {
                         String value;
                         String unit;
-                        String dar;
+                        String description;
 
                         value = MForm.EU_VariableDataValue[MForm.EuMeterdecrip[cnt]];
                         unit = MForm.EU_Unit[MForm.EuMeterunit[cnt]];
-                        dar = MForm.EU_Description[MForm.EuMeterdecrip[cnt]];
+                        description = MForm.EU_Description[MForm.EuMeterdecrip[cnt]];
 
                         // Each value row records the register address it starts at, then
                         // CurrentModAddr moves past it, so meters added later continue where this
                         // one ends.
-                        MForm.meterDT.Rows.Add("", "", "", "", "", value, unit, "", coustomlab, dar, MForm.CurrentModAddr.ToString("X4"));
+                        MForm.meterDT.Rows.Add("", "", "", "", "", value, unit, "", coustomlab, description, MForm.CurrentModAddr.ToString("X4"));
 
                         if ((MForm.EU_UnitLen[MForm.EuMeterunit[cnt]] % 2) == 0)
                         {
@@ -683,13 +683,13 @@ namespace MBus_Utility
                 {
                     String value;
                     String unit;
-                    String dar;
+                    String description;
 
                     value = MForm.EU_VariableDataValue[MForm.EuMeterdecrip[cnt]];
                     unit = MForm.EU_Unit[MForm.EuMeterunit[cnt]];
-                    dar = MForm.EU_Description[MForm.EuMeterdecrip[cnt]];
+                    description = MForm.EU_Description[MForm.EuMeterdecrip[cnt]];
 
-                    MForm.meterDT.Rows.Add("", "", "", "", "", value, unit, "", coustomlab, dar, MForm.CurrentModAddr.ToString("X4"));
+                    MForm.meterDT.Rows.Add("", "", "", "", "", value, unit, "", coustomlab, description, MForm.CurrentModAddr.ToString("X4"));
 
                     if ((MForm.EU_UnitLen[MForm.EuMeterunit[cnt]] % 2) == 0)
                     {
